@@ -78,9 +78,7 @@ namespace MAIv2MAL
 
             for (uint hwcIdx = 0; hwcIdx < ttlChannelCount; hwcIdx++)
             {
-                // Only PacketDIO children are checked, so an index already covered by a DIN or
-                // DOUT packet gets another packet on each call.
-                if (this.HasChildPacket(MalDev, "PacketDIO", hwcIdx, false))
+                if (this.HasChildPacket(MalDev, "PacketDIO", hwcIdx, false) || this.HasChildPacket(MalDev, "PacketDIN", hwcIdx, false) || this.HasChildPacket(MalDev, "PacketDOUT", hwcIdx, false))
                     continue;
                 IMalNode packetDin;
                 if (DIODirections[(int)hwcIdx] == 'i')

@@ -144,9 +144,9 @@ namespace MAIv2MAL
 
         public string ValidateEx_RT_FFT(MalParameterData newData)
         {
-            // The packet's RealtimeFN value is used as the key that links PID controller nodes to
+            // The packet's HardwareChannelNumber is the key that links PID controller nodes to
             // this AD packet.
-            uint Packet_AD_HWcount = Convert.ToUInt32(malNode.GetParameter("RealtimeFN"));
+            uint Packet_AD_HWcount = Convert.ToUInt32(malNode.GetParameter("HardwareChannelNumber"));
             // Only the new value decides the branch, so choosing FFT always adds a PID controller
             // and any other choice removes the linked ones.
             bool RTFunc_Packet_AD_FFT = Convert.ToUInt32(newData.Value) == (uint)SmartMAI.MeasurementDevice.RtFunction.FFTRt;
@@ -162,17 +162,17 @@ namespace MAIv2MAL
             }
             else
             {
-                // save all childnodes of type PID controller
-                IList ChildList = malNode.GetChildListOfType("ModulePIDController", false);                
-                // Only PID children that reference this packet's key are removed; other PID
-                // children stay in the tree.
+                // save all system childnodes of type PID controller
+                IList ChildList = malNode.MalSystem.GetChildListOfType("ModulePIDController", false);                
+                // Only PID controllers that reference this packet's key are removed; other PID
+                // controllers stay in the tree.
                 foreach (IMalNode packetPIDNode in ChildList)
                 {
                     // does packet PID use the ReferenceChannel                   
                     if ((packetPIDNode.Extension as ModulePIDEx).HasADChannel(Packet_AD_HWcount))
                     {
                         // Remove node from the tree
-                        malNode.RemoveComponent(packetPIDNode);
+                        malNode.MalSystem.RemoveComponent(packetPIDNode);
                     }
                 }
             }

@@ -187,10 +187,10 @@ namespace MAIv2MAL
                     try
                     {
                         // Clone all parameters except 'SyncToAD'
-                        List<string> parlst = this.malNode.GetParameterList();
+                        List<string> parlst = srcMalNode.GetParameterList();
                         foreach (string parameter in parlst)
                         {
-                            object val = this.malNode.GetParameter(parameter);
+                            object val = srcMalNode.GetParameter(parameter);
                             if ("SyncToAD".Equals(parameter))
                             {
                                 continue;

@@ -24,7 +24,7 @@ namespace Example
         }
 
         /// <summary>Adds a device as detection does, with the serial, counts and presets of its card.</summary>
-        public static IMalNode AddDevice(IMalNode configuration, string serial, int deviceHandle)
+        public static void AddDevice(IMalNode configuration, string serial, int deviceHandle)
         {
             IMalNode device = configuration.AddComponent("MC4Device");
             device.SetParameter("SerialNumber", serial);
@@ -37,7 +37,6 @@ namespace Example
             device.SetParameter("DIOChannelDirectionPreset", "iooi");
             device.SetParameter("MAIDeviceType", 1);
             device.SetParameter("DeviceHandle", deviceHandle);
-            return device;
         }
 
         /// <summary>Initializes the hardware: a device whose card is not installed fails with DeviceNotFound.</summary>

@@ -481,8 +481,8 @@ namespace MAIv2MAL
 
 
         /// <summary>
-        /// Stops at the first packet type that has a surplus channel. DIN and DOUT packets are not
-        /// checked, only PacketDIO against TTLChannelCount.
+        /// Stops at the first packet type that has a surplus channel. PacketDIO, PacketDIN and
+        /// PacketDOUT share TTLChannelCount.
         /// </summary>
         private bool HasNonexistingChildPackets(IMalNode MalDev)
         {
@@ -501,7 +501,7 @@ namespace MAIv2MAL
             if (this.HasNonexistingChildPacket(MalDev, "PacketDA", daChannelCount - 1, false))
                 return true;
 
-            if (this.HasNonexistingChildPacket(MalDev, "PacketDIO", ttlChannelCount - 1, false))
+            if (this.HasNonexistingChildPacket(MalDev, "PacketDIO", ttlChannelCount - 1, false) || this.HasNonexistingChildPacket(MalDev, "PacketDIN", ttlChannelCount - 1, false) || this.HasNonexistingChildPacket(MalDev, "PacketDOUT", ttlChannelCount - 1, false))
                 return true;
 
             if (this.HasNonexistingChildPacket(MalDev, "PacketPWM", pwmChannelCount - 1, false))
@@ -522,6 +522,8 @@ namespace MAIv2MAL
             this.RemoveNonexistingChildPackets(MalDev, "PacketCT", ctChannelCount - 1, true); //get also the ones added within the controller
             this.RemoveNonexistingChildPackets(MalDev, "PacketDA", daChannelCount - 1, false);
             this.RemoveNonexistingChildPackets(MalDev, "PacketDIO", ttlChannelCount - 1, false);
+            this.RemoveNonexistingChildPackets(MalDev, "PacketDIN", ttlChannelCount - 1, false);
+            this.RemoveNonexistingChildPackets(MalDev, "PacketDOUT", ttlChannelCount - 1, false);
             this.RemoveNonexistingChildPackets(MalDev, "PacketPWM", pwmChannelCount - 1, false);
         }
 

@@ -108,6 +108,7 @@ namespace Tests
             IMalNode dev = host.Dev(0);
             dev.SetParameter("ADChannelCount", 3);
             dev.SetParameter("PWMChannelCount", 3);
+            dev.SetParameter("TTLChannelCount", 2);
             IMalNode missing = host.Dev(2);
             bool removeDevs = false, removeChannels = false;
             Run(() => host.Extension.PostSyncHardware(), form =>
@@ -121,8 +122,8 @@ namespace Tests
             Assert.Equal(2, host.Configuration.ChildMalNodeList.Count);
             Assert.Equal(new uint[] { 0, 1, 2 }, Numbers(dev, "PacketAD"));
             Assert.Equal(new uint[] { 0, 1, 2 }, Numbers(dev, "PacketPWM"));
-            Assert.Equal(new uint[] { 0, 3 }, Numbers(dev, "PacketDIN"));
-            Assert.Equal(new uint[] { 1, 2 }, Numbers(dev, "PacketDOUT"));
+            Assert.Equal(new uint[] { 0 }, Numbers(dev, "PacketDIN"));
+            Assert.Equal(new uint[] { 1 }, Numbers(dev, "PacketDOUT"));
         }
 
         [Fact]

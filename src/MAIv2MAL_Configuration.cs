@@ -247,8 +247,8 @@ namespace MAIv2MAL
             {
                 uint nodeHWCIndex = Convert.ToUInt32(children[hwcIdx].GetParameter("HardwareChannelNumber"));
                 // Callers pass count - 1 as the maximum; for a count of 0 this unsigned
-                // subtraction wraps to uint.MaxValue, so no packet is ever reported as surplus.
-                if (nodeHWCIndex > AIMaxHWCNumber)
+                // subtraction wraps to uint.MaxValue, and then every packet is surplus.
+                if (nodeHWCIndex > AIMaxHWCNumber || AIMaxHWCNumber == uint.MaxValue)
                     return true;
             }
             return false;
@@ -267,7 +267,7 @@ namespace MAIv2MAL
             for (int hwcIdx = 0; hwcIdx < children.Count; hwcIdx++)
             {
                 uint nodeHWCIndex = Convert.ToUInt32(children[hwcIdx].GetParameter("HardwareChannelNumber"));
-                if (nodeHWCIndex > AIMaxHWCNumber)
+                if (nodeHWCIndex > AIMaxHWCNumber || AIMaxHWCNumber == uint.MaxValue) // count 0, as above
                     AIMalDev.RemoveComponent(children[hwcIdx]);
             }
         }
@@ -419,6 +419,7 @@ namespace MAIv2MAL
              	// Any result other than OK leaves both devices and channels unchanged.
              	if (f.ShowDialog() != System.Windows.Forms.DialogResult.OK)
              	{
+             		f.Dispose();
              		return;
              	}
              	if (f.RemoveDevs)
@@ -447,6 +448,7 @@ namespace MAIv2MAL
              			this.RemoveNonexistingChildPackets(mdev);
              		}
              	}
+             	f.Dispose();
             }
         }
 

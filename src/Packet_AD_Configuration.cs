@@ -31,8 +31,8 @@ namespace MAIv2MAL
                 byte[] Value = new byte[4]; ;
                 // Byte 0 carries the IEPE mode and is also where the device writes its feedback
                 // after the command returns.
-                Value[0] = (byte)Convert.ToSByte(malNode.GetParameter("IEPEMode"));
-                if (Convert.ToBoolean(malNode.GetParameter("IEPEGain")))
+                Value[0] = (byte)Convert.ToSByte(node.GetParameter("IEPEMode"));
+                if (Convert.ToBoolean(node.GetParameter("IEPEGain")))
                 {
                     // Byte 1 is left at zero unless IEPEGain is true; bytes 2 and 3 always stay
                     // zero.
@@ -538,6 +538,7 @@ namespace MAIv2MAL
             FormChangeRealtimeFunction frmRTF = new FormChangeRealtimeFunction(valueList[0] as IMalNode);
             // Modal; PID nodes are rebuilt only after the dialog closes, whatever the outcome.
             frmRTF.ShowDialog();
+            frmRTF.Dispose();
 
             // finally add PID nodes to the system (again) after the RT function
             // configuration is done

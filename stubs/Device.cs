@@ -1,6 +1,6 @@
 // Stand-in for the measurement hardware (it can't be had here): it knows the installed cards,
-// whether the host has initialized it, and one DIO direction per node, and answers the plug-in's
-// commands by writing into the command's buffer, never past its end.
+// whether the host has initialized it, and one DIO direction and the IEPE settings sent per node,
+// and answers the plug-in's commands by writing into the command's buffer, never past its end.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -19,6 +19,9 @@ namespace Stubs
         public List<uint> RefusedCommands { get; } = new List<uint>();
 
         private readonly Dictionary<IMalNode, byte> directions = new Dictionary<IMalNode, byte>();
+
+        /// <summary>The IEPE command's bytes (mode, gain) each node was last sent.</summary>
+        public Dictionary<IMalNode, byte[]> IEPESettings { get; } = new Dictionary<IMalNode, byte[]>();
 
         public void Execute(IMalNode node, uint command, ushort size, byte[] data)
         {
@@ -58,6 +61,7 @@ namespace Stubs
                     data[0] = (byte)(this.RefusedCommands.Contains(command) ? 0 : 1);
                     break;
                 case 0x21: // SmartMAI.MeasurementDevice.Command.CmdIEPECurrent
+                    this.IEPESettings[node] = (byte[])data.Clone();
                     data[0] = 0;
                     break;
             }

@@ -38,11 +38,17 @@ namespace Tests
             Run(() => Ext<MC4Device_Configuration>(dev).SetSerialNumberClick(new[] { dev }), form =>
             {
                 listed = Get<ListBox>(form, "listBoxInstalledCards").Items.Cast<string>().ToArray();
+                Get<ListBox>(form, "listBoxInstalledCards").SelectedIndex = 1;
+                Click(form, "buttonOK");
+            });
+            Assert.Equal(host.Device.InstalledCards, listed);
+            Assert.Equal("4711-1-04-08-0002", dev.GetParameter("SerialNumber"));
+            Run(() => Ext<MC4Device_Configuration>(dev).SetSerialNumberClick(new[] { dev }), form =>
+            {
                 Get<RadioButton>(form, "rbDeviceIndex").Checked = true;
                 Get<NumericUpDown>(form, "numericUpDownDevIndex").Value = 5;
                 Click(form, "buttonOK");
             });
-            Assert.Equal(host.Device.InstalledCards, listed);
             Assert.Equal(true, dev.GetParameter("Anonymous"));
             Assert.Equal(5u, dev.GetParameter("DeviceIndex"));
             Assert.Equal("", dev.GetParameter("SerialNumber"));

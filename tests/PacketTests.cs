@@ -164,10 +164,15 @@ namespace Tests
             List<IMalNode> ad = Of(host.Dev(0), "PacketAD");
             ad[0].SetParameter("IEPEMode", 1);
             ad[0].SetParameter("IEPEGain", true);
+            ad[1].SetParameter("IEPEMode", 2);
+            ad[1].SetParameter("IEPEGain", false);
             Action apply = () => Ext<Packet_AD_Configuration>(ad[0]).ApplyIEPESettings(ad);
             Assert.Equal(new[] { Res("NoIEPEAvail") }, Run(apply));
             host.Device.Initialized = true;
             Assert.Empty(Run(apply));
+            // each node is sent its own mode and gain
+            Assert.Equal(new byte[] { 1, 1, 0, 0 }, host.Device.IEPESettings[ad[0]]);
+            Assert.Equal(new byte[] { 2, 0, 0, 0 }, host.Device.IEPESettings[ad[1]]);
         }
 
         [Fact]

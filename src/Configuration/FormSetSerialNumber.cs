@@ -70,7 +70,7 @@ namespace MAIv2MAL.Configuration
 			{
 				// Fills the card list through the shared refresh handler. This is skipped without
 				// a configuration to query.
-				this.button1.PerformClick();
+				this.button1_Click(this.button1, EventArgs.Empty);
 			}
 			// Setting this raises CheckedChanged when the value changes, which updates Anonymous
 			// and the enabled controls.
@@ -190,11 +190,11 @@ namespace MAIv2MAL.Configuration
 
 		private void buttonOK_Click(object sender, EventArgs e)
 		{
-			// In both manual and list mode, the serial is the five fields joined with '-'. For
-			// example, "A", "B", "C", "D", "E" give "A-B-C-D-E".
+			// A card selected in the list is the serial, as on a double click. Otherwise the serial
+			// is the five fields joined with '-'; for example, "A", "B", "C", "D", "E" give "A-B-C-D-E".
 			if (!this.Anonymous)
 			{
-				this.SerialNumber =
+				this.SerialNumber = this.listBoxInstalledCards.SelectedIndex != -1 ? this.listBoxInstalledCards.SelectedItem.ToString() :
 					this.textBoxSN1.Text.Trim() +
 					"-" + this.comboBoxSN2.Text.Trim() +
 					"-" + this.textBoxSN3.Text.Trim() +
@@ -235,9 +235,10 @@ namespace MAIv2MAL.Configuration
 		private void enableManualSN(bool AIEnabled)
 		{
 			this.textBoxSN5.Enabled = AIEnabled;
-			this.textBoxSN4.Enabled = AIEnabled;
-			this.textBoxSN3.Enabled = AIEnabled;
-			this.comboBoxSN2.Enabled = AIEnabled;
+			// Parts 2 to 4 stay locked while a device type sets them.
+			this.textBoxSN4.Enabled = AIEnabled && string.IsNullOrEmpty(this.DeviceTypeSerial);
+			this.textBoxSN3.Enabled = AIEnabled && string.IsNullOrEmpty(this.DeviceTypeSerial);
+			this.comboBoxSN2.Enabled = AIEnabled && string.IsNullOrEmpty(this.DeviceTypeSerial);
 			this.textBoxSN1.Enabled = AIEnabled;
 		}
 

@@ -236,9 +236,10 @@ namespace MAIv2MAL.Configuration
 		{
 			this.textBoxSN5.Enabled = AIEnabled;
 			// Parts 2 to 4 stay locked while a device type sets them.
-			this.textBoxSN4.Enabled = AIEnabled && string.IsNullOrEmpty(this.DeviceTypeSerial);
-			this.textBoxSN3.Enabled = AIEnabled && string.IsNullOrEmpty(this.DeviceTypeSerial);
-			this.comboBoxSN2.Enabled = AIEnabled && string.IsNullOrEmpty(this.DeviceTypeSerial);
+			bool typePartsEnabled = AIEnabled && string.IsNullOrEmpty(this.DeviceTypeSerial);
+			this.textBoxSN4.Enabled = typePartsEnabled;
+			this.textBoxSN3.Enabled = typePartsEnabled;
+			this.comboBoxSN2.Enabled = typePartsEnabled;
 			this.textBoxSN1.Enabled = AIEnabled;
 		}
 

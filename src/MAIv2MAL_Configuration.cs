@@ -61,8 +61,8 @@ namespace MAIv2MAL
             {
                 if (this.HasChildPacket(MalDev, "PacketPWM", hwcIdx, false))
                     continue;
-                IMalNode packetDin = MalDev.AddComponent("PacketPWM");
-                packetDin.Name = MAI2MALHelper.GetResString("PacketPWMName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
+                IMalNode packetPWM = MalDev.AddComponent("PacketPWM");
+                packetPWM.Name = MAI2MALHelper.GetResString("PacketPWMName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
             }
         }
 
@@ -80,22 +80,22 @@ namespace MAIv2MAL
             {
                 if (this.HasChildPacket(MalDev, "PacketDIO", hwcIdx, false) || this.HasChildPacket(MalDev, "PacketDIN", hwcIdx, false) || this.HasChildPacket(MalDev, "PacketDOUT", hwcIdx, false))
                     continue;
-                IMalNode packetDin;
+                IMalNode packet;
                 if (DIODirections[(int)hwcIdx] == 'i')
                 {
-                    packetDin = MalDev.AddComponent("PacketDIN");
-                    packetDin.Name = MAI2MALHelper.GetResString("PacketDINName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
+                    packet = MalDev.AddComponent("PacketDIN");
+                    packet.Name = MAI2MALHelper.GetResString("PacketDINName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
                 }
                 else if (DIODirections[(int)hwcIdx] == 'o')
                 {
-                    packetDin = MalDev.AddComponent("PacketDOUT");
-                    packetDin.Name = MAI2MALHelper.GetResString("PacketDOUTName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
+                    packet = MalDev.AddComponent("PacketDOUT");
+                    packet.Name = MAI2MALHelper.GetResString("PacketDOUTName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
                 }
                 else
                 {
                     //should be MI bid only.
-                    packetDin = MalDev.AddComponent("PacketDIO");
-                    packetDin.Name = MAI2MALHelper.GetResString("PacketDIOName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
+                    packet = MalDev.AddComponent("PacketDIO");
+                    packet.Name = MAI2MALHelper.GetResString("PacketDIOName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
                 }
             }
         }
@@ -124,8 +124,8 @@ namespace MAIv2MAL
             {
                 if (this.HasChildPacket(MalDev, "PacketCT", hwcIdx, true)) //get also the ones added within the controller
                     continue;
-                IMalNode packetDA = MalDev.AddComponent("PacketCT");
-                packetDA.Name = MAI2MALHelper.GetResString("PacketCTName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
+                IMalNode packetCT = MalDev.AddComponent("PacketCT");
+                packetCT.Name = MAI2MALHelper.GetResString("PacketCTName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
             }
         }
 
@@ -136,8 +136,8 @@ namespace MAIv2MAL
             {
                 if (this.HasChildPacket(MalDev, "PacketAD", hwcIdx, false))
                     continue;
-                IMalNode packetDA = MalDev.AddComponent("PacketAD");
-                packetDA.Name = MAI2MALHelper.GetResString("PacketADName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
+                IMalNode packetAD = MalDev.AddComponent("PacketAD");
+                packetAD.Name = MAI2MALHelper.GetResString("PacketADName") + " " + hwcIdx.ToString() + this.GetDevExtForChannelcreate(MalDev);
             }
         }
 
@@ -147,8 +147,7 @@ namespace MAIv2MAL
         /// </summary>
         private string GetDevExtForChannelcreate(IMalNode MalDev)
         {
-            string s = string.Format(" [Dev{0:000}]", (MalDev.Extension as MC4Device_Configuration).LastDevindexInTree);
-            return s;
+            return string.Format(" [Dev{0:000}]", (MalDev.Extension as MC4Device_Configuration).LastDevindexInTree);
         }
 
         /// <summary>
@@ -161,13 +160,12 @@ namespace MAIv2MAL
             if ((MalDev.Extension as MC4Device_Configuration).LastDevindexInTree > 0)
                 return;
 
-            int numDevs = MalDev.MalConfiguration.ChildMalNodeList.Count;
-            int newDevIdx = MalDev.MalConfiguration.ChildMalNodeList.IndexOf(MalDev) + 1; ; 
+            int newDevIdx = MalDev.MalConfiguration.ChildMalNodeList.IndexOf(MalDev) + 1;
             List<int> usedInices = this.GetUsedDevIndices(MalDev.MalConfiguration, MalDev);
 
             if (usedInices.Contains(newDevIdx))
             {
-                (MalDev.Extension as MC4Device_Configuration).LastDevindexInTree = this.GetNextNextFree(usedInices);
+                (MalDev.Extension as MC4Device_Configuration).LastDevindexInTree = this.GetNextFreeDevIndex(usedInices);
 
             }
             else
@@ -180,7 +178,7 @@ namespace MAIv2MAL
         /// Returns the lowest unused number from 1 to 998, e.g. used {1,2,4} gives 3; if all of
         /// them are taken it returns -1.
         /// </summary>
-        private int GetNextNextFree(List<int> usedInices)
+        private int GetNextFreeDevIndex(List<int> usedInices)
         {
             for (int i = 1; i < 999; i++)
 			{
@@ -300,8 +298,8 @@ namespace MAIv2MAL
                 // added as a status error on its device extension.
                 if (Convert.ToBoolean(mdev.GetParameter("InitSuccess")) == false)
                 {
-                    string s4 = Convert.ToString(mdev.GetParameter("InitError"));
-                    string ManagedErrorText = MAI2MALHelper.NativeErrorTextToManagedErrorText(s4);
+                    string nativeErrorText = Convert.ToString(mdev.GetParameter("InitError"));
+                    string ManagedErrorText = MAI2MALHelper.NativeErrorTextToManagedErrorText(nativeErrorText);
                     (mdev.Extension as MC4Device_Configuration).AddStatusError(ManagedErrorText);
                 }
             }
@@ -478,7 +476,7 @@ namespace MAIv2MAL
                 return;
 
             // MCEfficient, MCButton, MCP and (MCLightVersion && subtypeID == 1 or 2)
-            IMalNode controller = MalDev.AddComponent("CTChannelController");
+            MalDev.AddComponent("CTChannelController");
         }
 
 
@@ -758,8 +756,8 @@ namespace MAIv2MAL
                 UInt32 hwno = Convert.ToUInt32(node.GetParameter("HardwareChannelNumber"));
                 if (channelList.Contains(hwno))
                 {
-                    string s2 = string.Format(MAI2MALHelper.GetResString("DAChannelDoppelt"), hwno);
-                    (AIMalDev.Extension as MC4Device_Configuration).AddStatusError(s2);
+                    string errorText = string.Format(MAI2MALHelper.GetResString("DAChannelDoppelt"), hwno);
+                    (AIMalDev.Extension as MC4Device_Configuration).AddStatusError(errorText);
                     ARIsValid = false;
                 }
                 else
@@ -780,8 +778,8 @@ namespace MAIv2MAL
                 UInt32 hwno = Convert.ToUInt32(node.GetParameter("HardwareChannelNumber"));
                 if (channelList.Contains(hwno))
                 {
-                    string s2 = string.Format(MAI2MALHelper.GetResString("ADChannelDoppelt"), hwno);
-                    (AIMalDev.Extension as MC4Device_Configuration).AddStatusError(s2);
+                    string errorText = string.Format(MAI2MALHelper.GetResString("ADChannelDoppelt"), hwno);
+                    (AIMalDev.Extension as MC4Device_Configuration).AddStatusError(errorText);
                     ARIsValid = false;
                 }
                 else
@@ -803,8 +801,8 @@ namespace MAIv2MAL
 
                 if (channelList.Contains(hwno))
                 {
-                    string s2 = string.Format(MAI2MALHelper.GetResString("CTChannelDoppelt"), hwno);
-                    (AIMalDev.Extension as MC4Device_Configuration).AddStatusError(s2);
+                    string errorText = string.Format(MAI2MALHelper.GetResString("CTChannelDoppelt"), hwno);
+                    (AIMalDev.Extension as MC4Device_Configuration).AddStatusError(errorText);
                     ARIsValid = false;
                 }
                 else
@@ -826,8 +824,8 @@ namespace MAIv2MAL
 
                 if (channelList.Contains(hwno))
                 {
-                    string s2 = string.Format(MAI2MALHelper.GetResString("DIOChannelDoppelt"), hwno);
-                    (AIMalDev.Extension as MC4Device_Configuration).AddStatusError(s2);
+                    string errorText = string.Format(MAI2MALHelper.GetResString("DIOChannelDoppelt"), hwno);
+                    (AIMalDev.Extension as MC4Device_Configuration).AddStatusError(errorText);
                     ARIsValid = false;
                 }
                 else

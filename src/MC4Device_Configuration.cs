@@ -36,12 +36,12 @@ namespace MAIv2MAL
         {
             // Uses the current count as the slot index and then bumps it, so each new message goes
             // to the next free slot.
-            malNode.AddStatusError((ushort) (m_LastStatusInfo),s);
+            malNode.AddStatusError(m_LastStatusInfo,s);
             m_LastStatusInfo++;
         }
         public void AddStatusWarning(string s)
         {
-            malNode.AddStatusWarning((ushort)(m_LastStatusInfo), s);
+            malNode.AddStatusWarning(m_LastStatusInfo, s);
             m_LastStatusInfo++;
         }
 
@@ -68,46 +68,45 @@ namespace MAIv2MAL
         private void SetContinousChannelNumbers()
         {
             List<IMalNode> channelList;
-            int num;
+            int adIdx;
             channelList = malNode.GetChildListOfType("PacketAD", false);
             //ADNodes
-            for (num = 0; num < channelList.Count; num++)
+            for (adIdx = 0; adIdx < channelList.Count; adIdx++)
             {
-                channelList[num].SetParameter("HardwareChannelNumber", num);
+                channelList[adIdx].SetParameter("HardwareChannelNumber", adIdx);
                 // Every analog channel starts with oversampling mode 0.
-                channelList[num].SetParameter("OversamplingMode", 0);//hardcoded
-                channelList[num].Name = channelList[num].Name + " " + num.ToString();
+                channelList[adIdx].SetParameter("OversamplingMode", 0);//hardcoded
+                channelList[adIdx].Name = channelList[adIdx].Name + " " + adIdx.ToString();
             }
             //CTNodes
             string ctActiveTypes = Convert.ToString( malNode.GetParameter("CounterChannelTypePreset"));
             // The preset is a semicolon list with one hex counter type per counter channel, in
             // channel order.
-            string presetCounterTypes = ctActiveTypes;
-            string[] counterString = presetCounterTypes.Split(';');
+            string[] counterString = ctActiveTypes.Split(';');
             channelList = malNode.GetChildListOfType("PacketCT", false);
-            int num2;
-            for (num2 = 0; num2 < channelList.Count; num2++)
+            int ctIdx;
+            for (ctIdx = 0; ctIdx < channelList.Count; ctIdx++)
             {
                 UInt16 ctType;
                 int bitPos;
-                channelList[num2].SetParameter("HardwareChannelNumber", num2);
-                channelList[num2].Name = channelList[num2].Name + " " + num2.ToString();
+                channelList[ctIdx].SetParameter("HardwareChannelNumber", ctIdx);
+                channelList[ctIdx].Name = channelList[ctIdx].Name + " " + ctIdx.ToString();
                 // Channels past the end of the preset list, or all channels when the preset is
                 // empty, keep their default counter type and mode.
-                if (!String.IsNullOrEmpty(ctActiveTypes) && counterString.Length > num2)
+                if (!String.IsNullOrEmpty(ctActiveTypes) && counterString.Length > ctIdx)
                 {
                     // Parsed as hex; a value that is not valid hex or is too large for 16 bits
                     // throws here. Example: "0C" gives 12.
-                    ctType = Convert.ToUInt16(counterString[num2],16);
-                    channelList[num2].SetParameter("CounterTypes", ctType);
+                    ctType = Convert.ToUInt16(counterString[ctIdx],16);
+                    channelList[ctIdx].SetParameter("CounterTypes", ctType);
                     // CounterMode becomes the position of the lowest set bit within the low 8
                     // bits. Example: 0x0C (binary 1100) gives mode 2. If none of the low 8 bits is
                     // set, CounterMode is not changed.
                     for (bitPos = 0; bitPos < 8; bitPos++ )
                     {
-                        if((ctType & (UInt16) (1 << bitPos)) != 0)
+                        if((ctType & (1 << bitPos)) != 0)
                         {
-                            channelList[num2].SetParameter("CounterMode", bitPos);
+                            channelList[ctIdx].SetParameter("CounterMode", bitPos);
                             break;
                         }
                     }
@@ -115,34 +114,34 @@ namespace MAIv2MAL
             }
             //DANodes
             channelList = malNode.GetChildListOfType("PacketDA", false);
-            int num3;
-            for (num3 = 0; num3 < channelList.Count; num3++)
+            int daIdx;
+            for (daIdx = 0; daIdx < channelList.Count; daIdx++)
             {
-                channelList[num3].SetParameter("HardwareChannelNumber", num3);
-                channelList[num3].Name = channelList[num3].Name + " " + num3.ToString();
+                channelList[daIdx].SetParameter("HardwareChannelNumber", daIdx);
+                channelList[daIdx].Name = channelList[daIdx].Name + " " + daIdx.ToString();
             }
             //DIONodes
-            string dioChanDirAmsk = Convert.ToString( malNode.GetParameter("DIOChannelDirectionPreset"));
-            if (!String.IsNullOrEmpty(dioChanDirAmsk))
-                dioChanDirAmsk = dioChanDirAmsk.ToLower();
-            int num4;
+            string dioChanDirMask = Convert.ToString( malNode.GetParameter("DIOChannelDirectionPreset"));
+            if (!String.IsNullOrEmpty(dioChanDirMask))
+                dioChanDirMask = dioChanDirMask.ToLower();
+            int dioIdx;
             channelList = malNode.GetChildListOfType("PacketDIO", false);
             // DIO, DIN and DOUT channels share one numbering sequence in this order. Example: 2
             // DIO and 2 DIN channels give the DIN channels numbers 2 and 3.
             channelList.AddRange(malNode.GetChildListOfType("PacketDIN", false));
             channelList.AddRange(malNode.GetChildListOfType("PacketDOUT", false));
-            for (num4 = 0; num4 < channelList.Count; num4++)
+            for (dioIdx = 0; dioIdx < channelList.Count; dioIdx++)
             {
-                channelList[num4].SetParameter("HardwareChannelNumber", num4);
-                channelList[num4].Name = channelList[num4].Name + " " + num4.ToString();
+                channelList[dioIdx].SetParameter("HardwareChannelNumber", dioIdx);
+                channelList[dioIdx].Name = channelList[dioIdx].Name + " " + dioIdx.ToString();
             }
             //PWMNodes
-            int num5;
+            int pwmIdx;
             channelList = malNode.GetChildListOfType("PacketPWM", false);
-            for (num5 = 0; num5 < channelList.Count; num5++)
+            for (pwmIdx = 0; pwmIdx < channelList.Count; pwmIdx++)
             {
-                channelList[num5].SetParameter("HardwareChannelNumber", num5);
-                channelList[num5].Name = channelList[num5].Name + " " + num5.ToString();
+                channelList[pwmIdx].SetParameter("HardwareChannelNumber", pwmIdx);
+                channelList[pwmIdx].Name = channelList[pwmIdx].Name + " " + pwmIdx.ToString();
             }
         }
 
@@ -222,7 +221,7 @@ namespace MAIv2MAL
         
         public void functionResetIEPE(System.Collections.IList valueList)
         {
-            bool no = false;
+            bool noIEPEAvail = false;
             // Stops quietly at the first node that is not initialized; any nodes before it have
             // already been sent the command.
             foreach (object o in valueList)
@@ -241,10 +240,10 @@ namespace MAIv2MAL
                     // produces the single message after the loop.
                     n.ExecuteCommand(11, 1, data);
                     if (data[0] == 0)
-                        no = true;
+                        noIEPEAvail = true;
                 }
             }
-            if (no)
+            if (noIEPEAvail)
                 MessageBox.Show(MAI2MALHelper.GetResString("NoIEPEAvail"), MAI2MALHelper.GetResString("msboxCaptionOperationImpossible"));
         }
 

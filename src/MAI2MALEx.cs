@@ -23,20 +23,20 @@ namespace MAIv2MAL
 				node.Name = string.Format(MAI2MALHelper.GetResString("PID_P_Name"), AIADHWCNr.ToString());
 				node.Comment = string.Format(MAI2MALHelper.GetResString("PID_P_Comment"), AIADHWCNr.ToString());
 			}
-			foreach (IMalNode node2 in this.malNode.GetChildListOfType("PacketPID_I", false))
+			foreach (IMalNode node in this.malNode.GetChildListOfType("PacketPID_I", false))
 			{
-				node2.Name = string.Format(MAI2MALHelper.GetResString("PID_I_Name"), AIADHWCNr.ToString());
-				node2.Comment = string.Format(MAI2MALHelper.GetResString("PID_I_Comment"), AIADHWCNr.ToString());
+				node.Name = string.Format(MAI2MALHelper.GetResString("PID_I_Name"), AIADHWCNr.ToString());
+				node.Comment = string.Format(MAI2MALHelper.GetResString("PID_I_Comment"), AIADHWCNr.ToString());
 			}
-			foreach (IMalNode node3 in this.malNode.GetChildListOfType("PacketPID_D", false))
+			foreach (IMalNode node in this.malNode.GetChildListOfType("PacketPID_D", false))
 			{
-				node3.Name = string.Format(MAI2MALHelper.GetResString("PID_D_Name"), AIADHWCNr.ToString());
-				node3.Comment = string.Format(MAI2MALHelper.GetResString("PID_D_Comment"), AIADHWCNr.ToString());
+				node.Name = string.Format(MAI2MALHelper.GetResString("PID_D_Name"), AIADHWCNr.ToString());
+				node.Comment = string.Format(MAI2MALHelper.GetResString("PID_D_Comment"), AIADHWCNr.ToString());
 			}
-			foreach (IMalNode node4 in this.malNode.GetChildListOfType("PacketPID_Soll", false))
+			foreach (IMalNode node in this.malNode.GetChildListOfType("PacketPID_Soll", false))
 			{
-				node4.Name = string.Format(MAI2MALHelper.GetResString("PID_SOLL_Name"), AIADHWCNr.ToString());
-				node4.Comment = string.Format(MAI2MALHelper.GetResString("PID_SOLL_Comment"), AIADHWCNr.ToString());
+				node.Name = string.Format(MAI2MALHelper.GetResString("PID_SOLL_Name"), AIADHWCNr.ToString());
+				node.Comment = string.Format(MAI2MALHelper.GetResString("PID_SOLL_Comment"), AIADHWCNr.ToString());
 			}
 			this.malNode.SetParameter("ADChannel", AIADHWCNr);
 		}
@@ -85,15 +85,15 @@ namespace MAIv2MAL
 			uint freeHWChannelNumber = MAI2MALHelper.GetNextFreeHWChannelNumber(this.malNode.MalSystem, "PacketDIO", "PacketDIN", "PacketDOUT", true);
 			this.malNode.SetParameter("HardwareChannelNumber", freeHWChannelNumber);
 			// At most one of these directions matches. With none of them, the node keeps its name.
-			if (((IMalChannel)(this.malNode as IMalPacket)).DataDirection == DataDirection.dataInput)
+			if ((this.malNode as IMalPacket).DataDirection == DataDirection.dataInput)
 			{
 				this.malNode.Name = MAI2MALHelper.GetResString("PacketDINName") + freeHWChannelNumber.ToString();
 			}
-			if (((IMalChannel)(this.malNode as IMalPacket)).DataDirection == DataDirection.dataOutput)
+			if ((this.malNode as IMalPacket).DataDirection == DataDirection.dataOutput)
 			{
 				this.malNode.Name = MAI2MALHelper.GetResString("PacketDOUTName") + freeHWChannelNumber.ToString();
 			}
-			if (((IMalChannel)(this.malNode as IMalPacket)).DataDirection == DataDirection.dataInputOutput)
+			if ((this.malNode as IMalPacket).DataDirection == DataDirection.dataInputOutput)
 			{
 				this.malNode.Name = MAI2MALHelper.GetResString("PacketDIOName") + freeHWChannelNumber.ToString();
 			}
@@ -137,25 +137,25 @@ namespace MAIv2MAL
 			// passes.
 			if (Convert.ToUInt32(this.malNode.MalSystem.GetParameter("DeviceHandle")) <= 0x4e1f)
 			{
-				uint num = Convert.ToUInt32(this.malNode.MalSystem.GetParameter("TTLChannelCount"));
-				uint num2 = Convert.ToUInt32(newData.Value);
+				uint ttlChannelCount = Convert.ToUInt32(this.malNode.MalSystem.GetParameter("TTLChannelCount"));
+				uint channelNr = Convert.ToUInt32(newData.Value);
 				// A number equal to TTLChannelCount still passes. Only larger numbers are
 				// rejected.
-				if (num < num2)
+				if (ttlChannelCount < channelNr)
 				{
 					return string.Format(MAI2MALHelper.GetResString("DIOChannelNotAvaliable"), Convert.ToUInt32(newData.Value));
 				}
 				// One character per channel, indexed by channel number. 'o' rules out an input
 				// packet and 'i' rules out an output packet.
-				string str = Convert.ToString(this.malNode.MalSystem.GetParameter("DIOChannelDirectionPreset"));
+				string dioDirections = Convert.ToString(this.malNode.MalSystem.GetParameter("DIOChannelDirectionPreset"));
 				// Channels beyond the end of the preset string get no direction check.
-				if (str.Length > num2)
+				if (dioDirections.Length > channelNr)
 				{
-					if ((malNode.TypeName == "PacketDIN") && (str[(int)num2] == 'o'))
+					if ((malNode.TypeName == "PacketDIN") && (dioDirections[(int)channelNr] == 'o'))
 					{
 						return string.Format(MAI2MALHelper.GetResString("DIODirectionNotAvaliable"), Convert.ToUInt32(newData.Value));
 					}
-					if ((malNode.TypeName == "PacketDOUT") && (str[(int)num2] == 'i'))
+					if ((malNode.TypeName == "PacketDOUT") && (dioDirections[(int)channelNr] == 'i'))
 					{
 						return string.Format(MAI2MALHelper.GetResString("DIODirectionNotAvaliable"), Convert.ToUInt32(newData.Value));
 					}
@@ -171,7 +171,7 @@ namespace MAIv2MAL
 				IMalPacket packet = node as IMalPacket;
 				// Sends 0 for output packets and 1 for input and input/output packets.
 				byte direction = 0;
-				if (((IMalChannel)packet).DataDirection != DataDirection.dataOutput)
+				if (packet.DataDirection != DataDirection.dataOutput)
 				{
 					direction = 1;
 				}

@@ -28,7 +28,7 @@ namespace MAIv2MAL
             foreach (IMalNode node in valueList)
             {
                 // build IEPE Command
-                byte[] Value = new byte[4]; ;
+                byte[] Value = new byte[4];
                 // Byte 0 carries the IEPE mode and is also where the device writes its feedback
                 // after the command returns.
                 Value[0] = (byte)Convert.ToSByte(node.GetParameter("IEPEMode"));

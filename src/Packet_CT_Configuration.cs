@@ -30,14 +30,14 @@ namespace MAIv2MAL
 
         public void InitAfterUserCreate()
         {
-            if (true == this.SwitchingCController)
+            if (this.SwitchingCController)
             {
                 return;
             }
 
             // SyncToAD is true only when the node sits directly under the system. A node under a
             // controller gets false.
-            this.malNode.SetParameter("SyncToAD", (object)this.malNode.ParentMalNode == (object)this.malNode.MalSystem);
+            this.malNode.SetParameter("SyncToAD", this.malNode.ParentMalNode == this.malNode.MalSystem);
 
             uint AIChannelNo = MAI2MALHelper.GetNextFreeHWChannelNumber(this.malNode.MalSystem, "PacketCT", true);
             SetHardwareChannelAndEnableControls(AIChannelNo);
@@ -48,7 +48,7 @@ namespace MAIv2MAL
             this.malNode.SetParameter("HardwareChannelNumber", AIChannelNo);
             this.malNode.Name = MAI2MALHelper.GetResString("PacketCTName") + AIChannelNo.ToString();
 
-            String[] strTypes2CheckArray = Convert.ToString(((IMalNode)this.malNode.MalSystem).GetParameter("CounterChannelTypePreset")).Split(';');
+            String[] strTypes2CheckArray = Convert.ToString(this.malNode.MalSystem.GetParameter("CounterChannelTypePreset")).Split(';');
             // The preset list is indexed by hardware channel number. A channel past the end of the
             // list gets no counter-type flags at all.
             if (AIChannelNo < strTypes2CheckArray.Length)
@@ -112,12 +112,12 @@ namespace MAIv2MAL
         {
             // Per the inline comment, handles above 19999 count as real devices and skip the range
             // check.
-            if (Convert.ToUInt32(((IMalNode)this.malNode.MalSystem).GetParameter("DeviceHandle")) > 19999) // Check if it is no Simulation!!!
+            if (Convert.ToUInt32(this.malNode.MalSystem.GetParameter("DeviceHandle")) > 19999) // Check if it is no Simulation!!!
             {
                 return string.Empty;
             }
 
-            uint deviceCTChCnt = Convert.ToUInt32(((IMalNode)this.malNode.MalSystem).GetParameter("CTChannelCount"));
+            uint deviceCTChCnt = Convert.ToUInt32(this.malNode.MalSystem.GetParameter("CTChannelCount"));
             // Only numbers greater than CTChannelCount are rejected, so a value equal to the count
             // passes.
             if (deviceCTChCnt < Convert.ToUInt32(newData.Value))
@@ -160,9 +160,9 @@ namespace MAIv2MAL
                     {
                         // Placement flips per node. A node directly under the system moves to the
                         // first CTChannelController. Any other node moves to the system.
-                        if ((object)srcMalNode.ParentMalNode == (object)srcMalNode.MalSystem)
+                        if (srcMalNode.ParentMalNode == srcMalNode.MalSystem)
                         {
-                            List<IMalNode> ctCntChControllers = ((IMalNode)srcMalNode.MalSystem).GetChildListOfType("CTChannelController", false);
+                            List<IMalNode> ctCntChControllers = srcMalNode.MalSystem.GetChildListOfType("CTChannelController", false);
                             if(ctCntChControllers.Count == 0)
                             {
                                 // If there is no controller, this node is skipped and stays where
@@ -173,7 +173,7 @@ namespace MAIv2MAL
                         }
                         else
                         {
-                            dstMalNode = ((IMalNode)srcMalNode.MalSystem).AddComponent(srcMalNode.TypeName);
+                            dstMalNode = srcMalNode.MalSystem.AddComponent(srcMalNode.TypeName);
                         }
                     }
                     finally
@@ -183,7 +183,7 @@ namespace MAIv2MAL
                         this.SwitchingCController = false;
                     }
 
-                    ((dstMalNode.Extension) as Packet_CT_Configuration).m_bInternalCounterValidation = true;
+                    (dstMalNode.Extension as Packet_CT_Configuration).m_bInternalCounterValidation = true;
                     try
                     {
                         // Clone all parameters except 'SyncToAD'
@@ -200,7 +200,7 @@ namespace MAIv2MAL
                     }
                     finally
                     {
-                        ((dstMalNode.Extension) as Packet_CT_Configuration).m_bInternalCounterValidation = false;
+                        (dstMalNode.Extension as Packet_CT_Configuration).m_bInternalCounterValidation = false;
                     }
 
                     // Fix name

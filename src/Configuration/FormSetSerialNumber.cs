@@ -81,36 +81,36 @@ namespace MAIv2MAL.Configuration
 			}
 			// For example, "1-2-3-4-5" gives five parts. Each early return leaves the remaining
 			// fields as they were.
-			string[] strArray = this.SerialNumber.Split(new char[] { '-' });
-			if (strArray.Length < 1)
+			string[] serialParts = this.SerialNumber.Split(new char[] { '-' });
+			if (serialParts.Length < 1)
 			{
 				return;
 			}
-			if (string.IsNullOrEmpty(strArray[0]))
+			if (string.IsNullOrEmpty(serialParts[0]))
 			{
 				return;
 			}
-			this.textBoxSN1.Text = strArray[0];
-			if (strArray.Length < 2)
+			this.textBoxSN1.Text = serialParts[0];
+			if (serialParts.Length < 2)
 			{
 				return;
 			}
-			this.comboBoxSN2.Text = strArray[1];
-			if (strArray.Length < 3)
+			this.comboBoxSN2.Text = serialParts[1];
+			if (serialParts.Length < 3)
 			{
 				return;
 			}
-			this.textBoxSN3.Text = strArray[2];
-			if (strArray.Length < 4)
+			this.textBoxSN3.Text = serialParts[2];
+			if (serialParts.Length < 4)
 			{
 				return;
 			}
-			this.textBoxSN4.Text = strArray[3];
-			if (strArray.Length < 5)
+			this.textBoxSN4.Text = serialParts[3];
+			if (serialParts.Length < 5)
 			{
 				return;
 			}
-			this.textBoxSN5.Text = strArray[4];
+			this.textBoxSN5.Text = serialParts[4];
 			this.UpdateControlsAbility();
 		}
 
@@ -123,23 +123,23 @@ namespace MAIv2MAL.Configuration
 			{
 				return true;
 			}
-			string[] strArray = AISerial.Split(new char[] { '-' });
-			if (strArray[1] != this.DeviceSerialPattern[0])
+			string[] serialParts = AISerial.Split(new char[] { '-' });
+			if (serialParts[1] != this.DeviceSerialPattern[0])
 			{
 				return false;
 			}
-			if (strArray[2] != this.DeviceSerialPattern[1])
+			if (serialParts[2] != this.DeviceSerialPattern[1])
 			{
 				return false;
 			}
-			if (strArray[3] != this.DeviceSerialPattern[2])
+			if (serialParts[3] != this.DeviceSerialPattern[2])
 			{
 				return false;
 			}
 			return true;
 		}
 
-		private void listBox1_MouseDoubleClick(object sender, MouseEventArgs e)
+		private void listBoxInstalledCards_MouseDoubleClick(object sender, MouseEventArgs e)
 		{
 			// In device-index mode a double click does nothing. Otherwise the list entry becomes
 			// the serial, and DeviceIndex keeps its value.
@@ -352,7 +352,7 @@ namespace MAIv2MAL.Configuration
 			manager.ApplyResources(this.listBoxInstalledCards, "listBoxInstalledCards");
 			this.listBoxInstalledCards.FormattingEnabled = true;
 			this.listBoxInstalledCards.Name = "listBoxInstalledCards";
-			this.listBoxInstalledCards.MouseDoubleClick += new MouseEventHandler(this.listBox1_MouseDoubleClick);
+			this.listBoxInstalledCards.MouseDoubleClick += new MouseEventHandler(this.listBoxInstalledCards_MouseDoubleClick);
 			manager.ApplyResources(this.label5, "label5");
 			this.label5.Name = "label5";
 			manager.ApplyResources(this.textBoxSN5, "textBoxSN5");

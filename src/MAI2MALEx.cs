@@ -226,8 +226,8 @@ namespace MAIv2MAL
 			// DAChannelCount passes.
 			if (Convert.ToUInt32(this.malNode.MalSystem.GetParameter("DeviceHandle")) <= 0x4e1f)
 			{
-				uint num = Convert.ToUInt32(this.malNode.MalSystem.GetParameter("DAChannelCount"));
-				if (num < Convert.ToUInt32(newData.Value))
+				uint daChannelCount = Convert.ToUInt32(this.malNode.MalSystem.GetParameter("DAChannelCount"));
+				if (daChannelCount < Convert.ToUInt32(newData.Value))
 				{
 					return string.Format(MAI2MALHelper.GetResString("DAChannelNotAvaliable"), Convert.ToUInt32(newData.Value));
 				}
